@@ -1,0 +1,27 @@
+using System;
+
+namespace PartialSumSproc
+{
+    public class PratialSumSproc
+    {
+        public static double PartialSum(double[] Val, string[] Member, string stopMember)
+        {
+            double resultSum = 0;
+            int i = 0;
+            int valLength = Val.Length;
+
+            int index = i;
+            while (index < valLength)
+            {
+                resultSum += Val[index];
+                if (String.Compare(Member[index], stopMember) == 0)
+                {
+                    break;
+                }
+                index++;
+            }
+
+            return resultSum;
+        }
+    }
+}

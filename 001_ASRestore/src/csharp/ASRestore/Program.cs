@@ -12,7 +12,7 @@ namespace ASRestore
             {
                 if (args.Length != 2)
                 {
-                    Console.WriteLine("Usage: ASRestore <backupfilename>");
+                    Console.WriteLine("Usage: ASRestore <servername> <backupfilename>");
                     return;
                 }
 

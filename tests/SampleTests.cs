@@ -121,6 +121,8 @@ namespace Tests
             Assert.StartsWith("Usage ...", Run("RegisterAssembly", "localhost", assembly, "Sales", "0", "4"));
 
             Assert.StartsWith("Error while connecting to the server:", Run("AnalyisServicesProcess", "nowhere", "1", "1", "Sales", "Sales"));
+            Assert.Equal("Object Nope not found in database Sales", Run("AnalyisServicesProcess", "localhost", "2", "1", "Sales", "Nope").Trim());
+            Assert.Equal("Object Sales not found in database Nope", Run("AnalyisServicesProcess", "localhost", "1", "1", "Nope", "Sales").Trim());
         }
     }
 

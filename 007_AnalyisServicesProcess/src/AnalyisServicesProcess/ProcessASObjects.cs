@@ -107,6 +107,7 @@ namespace ProcessASObjects
         /// <returns></returns>
         private bool ProcessDimension(string dbName, string DimName, ProcessType pType)
         {
+            bool processed = false;
             try
             {
                 foreach (Database svrDb in myServer.Databases)
@@ -118,6 +119,7 @@ namespace ProcessASObjects
                             if (svrDim.Name.Equals(DimName))
                             {
                                 svrDim.Process(pType);
+                                processed = true;
                                 System.Console.WriteLine("Object {0} Successfully processed", DimName);
                                 System.Console.WriteLine("Last processed time is {0}", svrDim.LastProcessed);
                             }
@@ -128,6 +130,11 @@ namespace ProcessASObjects
             catch (System.Exception ex)
             {
                 System.Console.WriteLine("Error while processing {0}", DimName + ex);
+                return false;
+            }
+            if (!processed)
+            {
+                System.Console.WriteLine("Object {0} not found in database {1}", DimName, dbName);
                 return false;
             }
             System.Console.WriteLine("Successfully processed the object");
@@ -144,6 +151,7 @@ namespace ProcessASObjects
         /// <returns></returns>
         private bool ProcessCube(string dbName, string CubeName, ProcessType pType)
         {
+            bool processed = false;
             try
             {
                 foreach (Database svrDb in myServer.Databases)
@@ -155,6 +163,7 @@ namespace ProcessASObjects
                             if (svrCube.Name.Equals(CubeName))
                             {
                                 svrCube.Process(pType);
+                                processed = true;
                                 System.Console.WriteLine("Successfully processed the object");
                                 System.Console.WriteLine(svrCube.LastProcessed);
                             }
@@ -165,6 +174,11 @@ namespace ProcessASObjects
             catch (System.Exception ex)
             {
                 System.Console.WriteLine("Error while processing {0}", CubeName + ex.Message);
+                return false;
+            }
+            if (!processed)
+            {
+                System.Console.WriteLine("Object {0} not found in database {1}", CubeName, dbName);
                 return false;
             }
             return true;

@@ -35,6 +35,11 @@ namespace AmoSproc
             {
                 Console.WriteLine(ao.Message);
             }
+            finally
+            {
+                if (svr != null && svr.Connected)
+                    svr.Disconnect();
+            }
             return backupSucceeded;
         }
     }

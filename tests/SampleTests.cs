@@ -144,8 +144,8 @@ namespace Tests
             double[] values = { 1, 2, 4, 8 };
             string[] members = { "Q1", "Q2", "Q3", "Q4" };
 
-            Assert.Equal(7, PartialSumSproc.PratialSumSproc.PartialSum(values, members, "Q3"));
-            Assert.Equal(15, PartialSumSproc.PratialSumSproc.PartialSum(values, members, "Q9"));
+            Assert.Equal(7, PartialSumSproc.PartialSumSproc.PartialSum(values, members, "Q3"));
+            Assert.Equal(15, PartialSumSproc.PartialSumSproc.PartialSum(values, members, "Q9"));
         }
 
         [Fact]

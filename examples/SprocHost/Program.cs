@@ -17,7 +17,7 @@ namespace SprocHost
 
             double[] values = { 10, 20, 30, 40 };
             string[] members = { "Q1", "Q2", "Q3", "Q4" };
-            Console.WriteLine("PartialSum up to Q3: " + PartialSumSproc.PratialSumSproc.PartialSum(values, members, "Q3"));
+            Console.WriteLine("PartialSum up to Q3: " + PartialSumSproc.PartialSumSproc.PartialSum(values, members, "Q3"));
 
             SetBuilder sb = new SetBuilder();
             foreach (string member in members)

@@ -2,7 +2,7 @@ using System;
 
 namespace PartialSumSproc
 {
-    public class PratialSumSproc
+    public class PartialSumSproc
     {
         public static double PartialSum(double[] Val, string[] Member, string stopMember)
         {

@@ -7,10 +7,9 @@ namespace PartialSumSproc
         public static double PartialSum(double[] Val, string[] Member, string stopMember)
         {
             double resultSum = 0;
-            int i = 0;
             int valLength = Val.Length;
 
-            int index = i;
+            int index = 0;
             while (index < valLength)
             {
                 resultSum += Val[index];

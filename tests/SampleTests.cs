@@ -96,8 +96,8 @@ namespace Tests
         [Fact]
         public void ProcessPrintsTheLastProcessedTimeThatTheDatabaseKeeps()
         {
-            string cube = Run("AnalyisServicesProcess", "localhost", "1", "1", "Sales", "Sales");
-            string dimension = Run("AnalyisServicesProcess", "localhost", "2", "3", "Sales", "Date");
+            string cube = Run("ProcessASObjects", "localhost", "1", "1", "Sales", "Sales");
+            string dimension = Run("ProcessASObjects", "localhost", "2", "3", "Sales", "Date");
 
             Database db = Sales("localhost");
             Assert.NotEqual(DateTime.MinValue, db.Cubes[0].LastProcessed);
@@ -120,9 +120,9 @@ namespace Tests
             File.WriteAllBytes(assembly, new byte[] { 1 });
             Assert.StartsWith("Usage ...", Run("RegisterAssembly", "localhost", assembly, "Sales", "0", "4"));
 
-            Assert.StartsWith("Error while connecting to the server:", Run("AnalyisServicesProcess", "nowhere", "1", "1", "Sales", "Sales"));
-            Assert.Equal("Object Nope not found in database Sales", Run("AnalyisServicesProcess", "localhost", "2", "1", "Sales", "Nope").Trim());
-            Assert.Equal("Object Sales not found in database Nope", Run("AnalyisServicesProcess", "localhost", "1", "1", "Nope", "Sales").Trim());
+            Assert.StartsWith("Error while connecting to the server:", Run("ProcessASObjects", "nowhere", "1", "1", "Sales", "Sales"));
+            Assert.Equal("Object Nope not found in database Sales", Run("ProcessASObjects", "localhost", "2", "1", "Sales", "Nope").Trim());
+            Assert.Equal("Object Sales not found in database Nope", Run("ProcessASObjects", "localhost", "1", "1", "Nope", "Sales").Trim());
         }
     }
 
